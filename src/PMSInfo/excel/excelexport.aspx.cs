@@ -62,6 +62,8 @@ public partial class ExcelExport : System.Web.UI.Page
                         string HeaderText = "";
                         for (int i = 0; i < FR.Length; i++)
                         {
+                            if (FR[i]["sFieldsType"].ToString() == "imageUrl" || FR[i]["sFieldsType"].ToString() == "imageData" || FR[i]["sFieldsType"].ToString() == "附件")
+                                continue;//图片和附件不导出，也不占表头
                             string colheader = FR[i]["sFieldsdisplayName"].ToString();
                             if (FR[i]["sFieldsdisplayName"].ToString().IndexOf("SQL:") > -1)
                             {
@@ -79,7 +81,7 @@ public partial class ExcelExport : System.Web.UI.Page
                                 cols = cols + FR[i]["sExpression"].ToString() + "=convert(varchar(10)," + FR[i]["sExpression"].ToString() + ",23),";
                             else if (FR[i]["sFieldsType"].ToString() == "datetime")
                                 cols = cols + FR[i]["sExpression"].ToString() + "=convert(varchar(20)," + FR[i]["sExpression"].ToString() + ",20),";
-                            else if (FR[i]["sFieldsType"].ToString() != "imageUrl" && FR[i]["sFieldsType"].ToString() != "imageData" && FR[i]["sFieldsType"].ToString() != "附件")
+                            else
                                 cols = cols + FR[i]["sExpression"].ToString() + ",";
                         }
                         cols = cols.Remove(cols.Length - 1, 1);
