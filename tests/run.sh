@@ -7,7 +7,9 @@ for i in $(seq 120); do
     curl -sf http://127.0.0.1:8080/excel/excelexport.aspx > /dev/null && break
     sleep 1
 done
-dotnet test tests/PMSInfo.Tests
+set -o pipefail
+dotnet test tests/PMSInfo.Tests | tee .run/dotnet-test.log
 status=$?
+sed -nE 's/.*Failed: +([0-9]+), Passed: +([0-9]+).*/\2 passed, \1 failed/p' .run/dotnet-test.log
 kill -- -$!
 exit $status

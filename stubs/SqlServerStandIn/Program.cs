@@ -216,28 +216,33 @@ static class Program
         }
     }
 
-    // statements end at ';', before a top-level insert, update, delete, create, drop or exec,
-    // and where a new top-level select starts after a select
+    // statements end at ';', before a top-level insert, update, delete, create, drop or exec, and
+    // before a top-level select that does not belong to the statement (union, view, insert ... select)
     static List<(int, int)> Statements(List<string> t)
     {
         var list = new List<(int, int)>();
         int start = 0, depth = 0;
         string first = "", previous = "";
+        bool values = false; // an insert has its rows (values, or the select it takes)
         for (int i = 0; i <= t.Count; i++)
         {
             string w = i < t.Count ? t[i].ToLowerInvariant() : ";";
             if (w == "(") depth++;
             if (w == ")") depth--;
+            if (w == "values") values = true;
             bool newStatement = depth == 0 && first != "" && (new[] { "insert", "update", "delete", "create", "drop", "exec", "execute" }.Contains(w)
-                || (w == "select" && first == "select" && !new[] { "union", "all", "except", "intersect" }.Contains(previous)));
+                || (w == "select" && (first != "insert" || values) && !new[] { "union", "all", "except", "intersect", "as" }.Contains(previous)));
             if ((w == ";" && depth == 0) || newStatement)
             {
                 if (first != "") list.Add((start, i));
                 start = newStatement ? i : i + 1;
                 first = newStatement ? w : "";
+                values = false;
             }
             else if (first == "" && w.Trim().Length > 0)
                 first = w;
+            else if (w == "select" && depth == 0)
+                values = true;
             if (w.Trim().Length > 0) previous = w;
         }
         return list;

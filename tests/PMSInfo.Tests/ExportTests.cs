@@ -73,6 +73,7 @@ public class ExportTests
     public void ErrorsShowAnAlertAndNoFormidAnEmptyPage()
     {
         Assert.Equal("'对不起，此表单未定义！'", Alert("formid=99&filterstr="));
+        Assert.Equal("'对不起，此表单未定义！'", Alert("formid=1'&filterstr=")); // the quote is doubled, not run
         Assert.Contains("no such table: tMissing", Alert("formid=5&filterstr=1%3D1"));
         string contentType;
         string page = Get("", out contentType);
