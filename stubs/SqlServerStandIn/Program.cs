@@ -202,7 +202,7 @@ static class Program
         lock (Db)
         {
             var t = Token.Matches(batch).Select(m => m.Value.StartsWith("--") || m.Value.StartsWith("/*") ? " " : m.Value).ToList();
-            var m = Regex.Match(batch, @"^\s*create\s+proc(?:edure)?\s+([\w\[\]\.]+)(.*?)\s+as\s+(.*)$", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+            var m = Regex.Match(string.Concat(t), @"^\s*create\s+proc(?:edure)?\s+([\w\[\]\.]+)(.*?)\s+as\s+(.*)$", RegexOptions.Singleline | RegexOptions.IgnoreCase);
             if (m.Success)
             {
                 // kept as it is; its body runs on exec
