@@ -24,7 +24,7 @@ namespace sysBaseExplain
         public requestTablesResult GetDynColumns(string formId, string tableName, string dynCndnValue, string userId)
         {
             requestTablesResult ret = new requestTablesResult();
-            SqlQueryExec q = new SqlQueryExec("select top 1 sShowSql from bscChildDynColumn where iMainRecNo=" + ChildRecNo(formId, tableName));
+            SqlQueryExec q = new SqlQueryExec("select top 1 sShowSql from bscChildDynColumn where iMainRecNo=(select top 1 iRecNo from bscChildTables where " + ChildTable(formId, tableName) + ")");
             DataTable dt = q.SqlQueryComm(conn);
             if (dt.Rows.Count > 0)
             {
@@ -41,7 +41,7 @@ namespace sysBaseExplain
         public string GetData(HttpContext context)
         {
             HttpRequest request = context.Request;
-            SqlQueryExec q = new SqlQueryExec("select top 1 sShowSql from bscChildTables where iRecNo=" + ChildRecNo(request["formid"], request["tableName"]));
+            SqlQueryExec q = new SqlQueryExec("select top 1 sShowSql from bscChildTables where " + ChildTable(request["formid"], request["tableName"]));
             DataTable dt = q.SqlQueryComm(conn);
             if (dt.Rows.Count == 0)
             {
@@ -52,9 +52,10 @@ namespace sysBaseExplain
             return Newtonsoft.Json.JsonConvert.SerializeObject(new SqlQueryExec(sql).SqlQueryComm(conn));
         }
 
-        private static string ChildRecNo(string formId, string tableName)
+        //子表的条件
+        private static string ChildTable(string formId, string tableName)
         {
-            return "(select top 1 iRecNo from bscChildTables where iFormID='" + formId.Replace("'", "''") + "' and sTableName='" + tableName.Replace("'", "''") + "')";
+            return "iFormID='" + formId.Replace("'", "''") + "' and sTableName='" + tableName.Replace("'", "''") + "'";
         }
     }
 }
