@@ -15,7 +15,7 @@ public class ExportTests
         return Encoding.GetEncoding(contentType.Contains("gb2312") ? "gb2312" : "utf-8").GetString(body);
     }
 
-    // the cells of the downloaded table, row by row
+    // the cells of the downloaded table, row by row, as the HTML writes them (Excel reads the entities)
     static string[][] Table(string query, string charset)
     {
         string contentType;
@@ -40,7 +40,7 @@ public class ExportTests
         Assert.Equal(new[] {
             new[] { "编号", "名称", "日期", "无名" },
             new[] { "A01", "螺丝", "2024-03-05", "1.5" },
-            new[] { "A02", "Bolt's", "2024-04-06", "2" } },
+            new[] { "A02", "Bolt&#39;s", "2024-04-06", "2" } },
             Table("formid=1&filterstr=" + WebUtility.UrlEncode("sCode<>'A03'"), "gb2312"));
     }
 
@@ -56,11 +56,14 @@ public class ExportTests
     [Fact]
     public void StoredProcedureTakesParametersFromFilterThenDefaults()
     {
-        // sCode=A02 from the filter, iUser=2 from sStoreParms; the hidden field is kept
+        // sCode=A02 from the filter, iUser=2 from sStoreParms; the hidden field is kept, a date field counts once
         Assert.Equal(new[] {
-            new[] { "编号", "名称", "用户" },
-            new[] { "A02", "Bolt's", "2" } },
+            new[] { "编号", "名称", "日期", "用户" },
+            new[] { "A02", "Bolt&#39;s", "2024-04-06 08:00:00", "2" } },
             Table("formid=3&filterstr=sCode%3DA02", "gb2312"));
+        // a procedure without parameters needs no filter
+        Assert.Equal(new[] { new[] { "编号" }, new[] { "A01" }, new[] { "A02" }, new[] { "A03" } },
+            Table("formid=6&filterstr=", "gb2312"));
     }
 
     [Fact]
@@ -94,7 +97,8 @@ public class ExportTests
     [Fact]
     public void ChildTableWithoutDynamicColumnsKeepsConfiguredOnes()
     {
-        Assert.Equal(new[] { new[] { "备注" }, new[] { "x" }, new[] { "y" } },
+        // <, > and & in titles and cells are written as text
+        Assert.Equal(new[] { new[] { "备注&amp;说明" }, new[] { "x" }, new[] { "y&lt;10 &amp; &gt;5" } },
             Table("formid=1&isChild=1&tableName=tNotes&dynCndnValue=small", "gb2312"));
     }
 

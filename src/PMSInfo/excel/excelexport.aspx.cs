@@ -147,7 +147,7 @@ public partial class ExcelExport : System.Web.UI.Page
                                 {
 
                                     string[] showsql = dt.Rows[0]["sStoreParms"].ToString().Replace("{userid}", HttpContext.Current.User.Identity.Name).Split('$');
-                                    int IsContain = 0;
+                                    int IsContain = 1;//没有参数时无需替换
                                     while (cmd.IndexOf("{") > 0)
                                     {
                                         IsContain = 0;
@@ -185,7 +185,7 @@ public partial class ExcelExport : System.Web.UI.Page
                         }
                         if (dt.Rows[0]["iStore"].ToString() == "1")
                         {
-                            for (int i = 0; i < cols.Split(',').Length; i++)
+                            for (int i = 0; i < HeaderText.Split(';').Length - 1; i++)//按字段数，日期字段的convert中也有逗号
                             {
                                 dtError.Columns[i].ColumnName = HeaderText.Split(';')[i];
                             }
@@ -402,7 +402,7 @@ public partial class ExcelExport : System.Web.UI.Page
         allstr += "<tr style=\"font-weight: bold; white-space: nowrap;\">";
         foreach (DataColumn dc in tb.Columns)
         {
-            allstr += "<td>" + dc.ColumnName + "</td>";
+            allstr += "<td>" + HttpUtility.HtmlEncode(dc.ColumnName) + "</td>";
         }
 
         allstr += "</tr>";
@@ -413,11 +413,11 @@ public partial class ExcelExport : System.Web.UI.Page
             {
                 if (dc.DataType == typeof(string))
                 {
-                    allstr += "<td style=\"vnd.ms-excel.numberformat:@\">" + dr[dc].ToString() + "</td>";
+                    allstr += "<td style=\"vnd.ms-excel.numberformat:@\">" + HttpUtility.HtmlEncode(dr[dc].ToString()) + "</td>";
                 }
                 else
                 {
-                    allstr += "<td>" + dr[dc].ToString() + "</td>";
+                    allstr += "<td>" + HttpUtility.HtmlEncode(dr[dc].ToString()) + "</td>";
                 }
             }
 
