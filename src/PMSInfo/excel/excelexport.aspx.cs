@@ -104,19 +104,19 @@ public partial class ExcelExport : System.Web.UI.Page
                                 string cmd = dt.Rows[0]["sShowSql"].ToString();
                                 if (filterStr.Length > 0)//从查询语句中的参数去替换作为存储过程的参数
                                 {
-                                    string[] showsql = filterStr.Split('$');
+                                    string[] filterParams = filterStr.Split('$');
                                     while (cmd.IndexOf("{") > 0)
                                     {
                                         int IsContain = 0;
                                         int begin, end;
                                         begin = cmd.IndexOf("{");
                                         end = cmd.IndexOf("}");
-                                        string replact = cmd.Substring(begin + 1, end - begin - 1);//从查询语句中取得要替换的值
-                                        for (int i = 0; i < showsql.Length; i++)
+                                        string paramName = cmd.Substring(begin + 1, end - begin - 1);//从查询语句中取得要替换的值
+                                        for (int i = 0; i < filterParams.Length; i++)
                                         {
-                                            if (showsql[i].Split('=')[0] == replact)//有替换的值
+                                            if (filterParams[i].Split('=')[0] == paramName)//有替换的值
                                             {
-                                                cmd = cmd.Replace("{" + replact + "}", showsql[i].Split('=')[1]);
+                                                cmd = cmd.Replace("{" + paramName + "}", filterParams[i].Split('=')[1]);
                                                 IsContain = 1;
                                                 break;
                                             }
@@ -127,9 +127,9 @@ public partial class ExcelExport : System.Web.UI.Page
                                             string[] param = dt.Rows[0]["sStoreParms"].ToString().Replace("{userid}", HttpContext.Current.User.Identity.Name).Split('$');
                                             for (int i = 0; i < param.Length; i++)
                                             {
-                                                if (param[i].Split('=')[0] == replact)//有替换的值
+                                                if (param[i].Split('=')[0] == paramName)//有替换的值
                                                 {
-                                                    cmd = cmd.Replace("{" + replact + "}", param[i].Split('=')[1]);
+                                                    cmd = cmd.Replace("{" + paramName + "}", param[i].Split('=')[1]);
                                                     IsContain = 1;
                                                     break;
                                                 }
@@ -146,7 +146,7 @@ public partial class ExcelExport : System.Web.UI.Page
                                 else
                                 {
 
-                                    string[] showsql = dt.Rows[0]["sStoreParms"].ToString().Replace("{userid}", HttpContext.Current.User.Identity.Name).Split('$');
+                                    string[] param = dt.Rows[0]["sStoreParms"].ToString().Replace("{userid}", HttpContext.Current.User.Identity.Name).Split('$');
                                     int IsContain = 1;//没有参数时无需替换
                                     while (cmd.IndexOf("{") > 0)
                                     {
@@ -154,12 +154,12 @@ public partial class ExcelExport : System.Web.UI.Page
                                         int begin, end;
                                         begin = cmd.IndexOf("{");
                                         end = cmd.IndexOf("}");
-                                        string replact = cmd.Substring(begin + 1, end - begin - 1);
-                                        for (int i = 0; i < showsql.Length; i++)
+                                        string paramName = cmd.Substring(begin + 1, end - begin - 1);
+                                        for (int i = 0; i < param.Length; i++)
                                         {
-                                            if (showsql[i].Split('=')[0] == replact)//有替换的值
+                                            if (param[i].Split('=')[0] == paramName)//有替换的值
                                             {
-                                                cmd = cmd.Replace("{" + replact + "}", showsql[i].Split('=')[1]);
+                                                cmd = cmd.Replace("{" + paramName + "}", param[i].Split('=')[1]);
                                                 IsContain = 1;
                                                 break;
                                             }
